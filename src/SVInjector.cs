@@ -343,13 +343,14 @@ namespace MeldeRia
 		
 		/// <summary>
 		/// Each time the top bar wakes it builds the settings UI, sends the sign-in and master-rank
-		/// requests, then reloads the battle records.
+		/// requests, starts the battle record download, then reloads the battle records.
 		/// </summary>
 		public static void TopBar_Awake(TopBar top_bar)
 		{
 			GetInstance().setting_ui.CreateSettingUI(top_bar.NameLabel);
 			SenHttpMgr.GetInstance().SendSignInRequest();
 			SenHttpMgr.GetInstance().SendMasterRankRequest(top_bar);
+			SenHttpMgr.GetInstance().SendAllBattleRecordsRequest();
 			SenSavMgr.GetInstance().loadBattleRecords();
 		}
 		
@@ -1225,8 +1226,8 @@ namespace MeldeRia
 		/// </summary>
 		public static void Wizard_RoomMatch_RoomBase_AttachEvent(UILabel root_widget)
 		{
-			if (RoomMatch.RoomBase.ConnectController != null
-			    && RoomMatch.RoomBase.ConnectController.Mode == RoomMatch.RoomConnectController.eMODE.JOIN)
+			if (Wizard.RoomMatch.RoomBase.ConnectController != null
+			    && Wizard.RoomMatch.RoomBase.ConnectController.Mode == Wizard.RoomMatch.RoomConnectController.eMODE.JOIN)
 			{
 				SenRoomUI.GetInstance().CreateRoomUI(root_widget);
 			}

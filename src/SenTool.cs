@@ -518,7 +518,7 @@ namespace MeldeRia
                 }
             }
 
-            List<int> card_ids = SenResMgr.GetInstance().GetCurrent2PCardList(current_class_clan);
+            System.Collections.ArrayList card_ids = SenResMgr.GetInstance().GetCurrent2PCardList(current_class_clan);
 
 
             foreach (int cid in card_ids)
