@@ -143,6 +143,11 @@ namespace MeldeRia
 		/// </summary>
 		public static string Wizard_LocalizeJson_Parse(string region, string text)
 		{
+			if (String.IsNullOrEmpty(text) || text.Length < 2)
+			{
+				return text;
+			}
+
 			// These steps compact the text into the form {"X":{"Lang":{...}}}, so the later
 			// searches for ":{", "}}}" and "}," match without whitespace in between.
 			string s1 = text;
@@ -150,11 +155,6 @@ namespace MeldeRia
 			s1 = s1.Replace(": ", ":");
 			s1 = Regex.Replace(s1, "{\\s+?\"", "{\"");
 			s1 = Regex.Replace(s1, "}\\s+?}", "}}");
-			
-			if (String.IsNullOrEmpty(text) || text.Length < 2)
-			{
-				return text;
-			}
 			
 			string[] regions = new string[5] { "Cht", "Chs", "Cht", "Jpn", "Eng" };
 			// With gameVer 1, the Jpn and Eng settings (indexes 3 and 4) read the "Chs" block.

@@ -14,7 +14,6 @@ namespace BestHTTP
 
 	public class HTTPResponse
 	{
-		public int StatusCode;
 		public string DataAsText;
 	}
 
@@ -58,7 +57,7 @@ namespace BestHTTP
 					}
 					using (HttpResponseMessage answer = await client.SendAsync(message))
 					{
-						response = new HTTPResponse { StatusCode = (int)answer.StatusCode, DataAsText = await answer.Content.ReadAsStringAsync() };
+						response = new HTTPResponse { DataAsText = await answer.Content.ReadAsStringAsync() };
 					}
 				}
 				catch (Exception)

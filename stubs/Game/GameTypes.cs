@@ -42,7 +42,7 @@ public class NetworkUserInfoData
 
 public class DataMgr
 {
-	public enum BattleType { NONE, FREE_OR_RANK, RankBattle, RoomBattle, ColosseumBattle, TwoPick }
+	public enum BattleType { NONE, FREE_OR_RANK, RankBattle, RoomBattle, ColosseumBattle }
 
 	public BattleType m_BattleType;
 	public int PlayerClassId;
@@ -65,8 +65,8 @@ public class CardBasePrm
 	/// Neutral cards are FREE, which the two-pick list also reads as UNKNOWN.
 	/// </summary>
 	public enum ClanType { FREE = 0, UNKNOWN = 0, ELF, ROYAL, WITCH, DRAGON, NECRO, VAMPIRE, BISHOP, NEMESIS }
-	public enum CharaType { NORMAL, EVO_CHARA, SPELL, FIELD }
-	public enum TribeType { NONE, MANARIA, COMMANDER, MACHINE, NATURE }
+	public enum CharaType { NORMAL, EVO_CHARA, SPELL }
+	public enum TribeType { NONE, MANARIA }
 
 	private readonly CardMaster.CardParameter prm;
 

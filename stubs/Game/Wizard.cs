@@ -207,8 +207,8 @@ namespace Wizard.RoomMatch
 
 	public class RoomConnectController
 	{
-		public enum eMODE { CREATE, JOIN, PLAY_WITH_GUEST }
-		public enum eRule { FORMAT_NONE, FORMAT_ROTATION, FORMAT_UNLIMITED }
+		public enum eMODE { JOIN, PLAY_WITH_GUEST }
+		public enum eRule { FORMAT_NONE }
 
 		public class InitializeParameter
 		{
