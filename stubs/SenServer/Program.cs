@@ -7,29 +7,19 @@ using System.Text.Json;
 
 string urls_arg = "http://127.0.0.1:5080";
 string? scores_file = null;
-for (int i = 0; i < args.Length; i++)
+for (int i = 0; i + 1 < args.Length; i += 2)
 {
-	// Accepts both "--name value" and "--name=value".
-	string[] parts = args[i].Split('=', 2);
-	string? value = parts.Length == 2 ? parts[1] : (i + 1 < args.Length ? args[++i] : null);
-	if (value == null || (parts[0] != "--urls" && parts[0] != "--scores"))
+	if (args[i] == "--urls")
 	{
-		Console.Error.WriteLine("usage: SenServer [--urls http://127.0.0.1:PORT] [--scores FILE]");
-		return 2;
+		urls_arg = args[i + 1];
 	}
-	urls_arg = parts[0] == "--urls" ? value : urls_arg;
-	scores_file = parts[0] == "--scores" ? value : scores_file;
+	else if (args[i] == "--scores")
+	{
+		scores_file = Path.GetFullPath(args[i + 1]);
+	}
 }
-if (!Uri.TryCreate(urls_arg.Split(';')[0].Trim(), UriKind.Absolute, out Uri? listen_uri))
-{
-	Console.Error.WriteLine("bad --urls value: " + urls_arg);
-	return 2;
-}
-int port = listen_uri.Port;
-if (scores_file != null)
-{
-	scores_file = Path.GetFullPath(scores_file);
-}
+// Only the port is taken: the server binds to 127.0.0.1 alone.
+int port = new Uri(urls_arg).Port;
 
 var json_options = new JsonSerializerOptions { Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping };
 var data_lock = new object();
@@ -46,18 +36,6 @@ builder.WebHost.ConfigureKestrel(o => o.Listen(IPAddress.Loopback, port));
 var app = builder.Build();
 
 IResult Json(object value) => Results.Text(JsonSerializer.Serialize(value, json_options), "application/json");
-
-// Every POST carries a form (url-encoded, or multipart when the client chooses so).
-app.Use(async (context, next) =>
-{
-	if (HttpMethods.IsPost(context.Request.Method) && !context.Request.HasFormContentType)
-	{
-		context.Response.StatusCode = StatusCodes.Status415UnsupportedMediaType;
-		await context.Response.WriteAsync("form expected");
-		return;
-	}
-	await next();
-});
 
 // Reads the posted form; each field keeps its last value, in the order the fields were sent.
 async Task<Dictionary<string, string>> ReadForm(HttpRequest request)
@@ -217,22 +195,12 @@ app.MapGet("/2p", () =>
 	{
 		return Json(new Dictionary<string, string>());
 	}
-	try
-	{
-		// Numbers in the file are passed on as strings, since the add-on reads string values.
-		var parsed = JsonSerializer.Deserialize<Dictionary<string, JsonElement>>(File.ReadAllText(scores_file)) ?? new();
-		var scores = parsed.ToDictionary(p => p.Key, p => p.Value.ValueKind == JsonValueKind.String ? p.Value.GetString()! : p.Value.GetRawText());
-		return Json(scores);
-	}
-	catch (Exception e) when (e is JsonException || e is IOException)
-	{
-		Console.Error.WriteLine("cannot read scores file " + scores_file + ": " + e.Message);
-		return Results.Problem("scores file unreadable");
-	}
+	// Numbers in the file are passed on as strings, since the add-on reads string values.
+	var parsed = JsonSerializer.Deserialize<Dictionary<string, JsonElement>>(File.ReadAllText(scores_file), new JsonSerializerOptions { ReadCommentHandling = JsonCommentHandling.Skip }) ?? new();
+	return Json(parsed.ToDictionary(p => p.Key, p => p.Value.ValueKind == JsonValueKind.String ? p.Value.GetString()! : p.Value.GetRawText()));
 });
 
 Console.Error.WriteLine("listening on http://127.0.0.1:" + port + (scores_file != null ? ", scores from " + scores_file : ", no scores file"));
 app.Run();
-return 0;
 
 record Room(int RoomId, string RoomOwner, int RoomReason);
