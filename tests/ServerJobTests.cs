@@ -226,15 +226,24 @@ public class ServerJobTests
 		Assert.Equal(new[] { "已开3包 传说1张" }, Host.Texts(button.gameObject));
 	}
 
-	[Fact]
-	public void JoinModeRoomIsPostedWithItsReasonAndRemovedWhenMatchingStarts()
+	/// <summary>
+	/// The room screen in JOIN mode, its room numbered by the viewer id, as the game attaches it.
+	/// </summary>
+	static UILabel RoomScreen()
 	{
 		Host.NewGame(c => c["language"] = 1);
 		Host.Start();
-		int room = PlayerStaticData.UserViewerID;
-		RoomBase.ConnectController = new RoomConnectController { Mode = RoomConnectController.eMODE.JOIN, RoomId = room };
+		RoomBase.ConnectController = new RoomConnectController { Mode = RoomConnectController.eMODE.JOIN, RoomId = PlayerStaticData.UserViewerID };
 		UILabel root = NGUITools.AddChild<UILabel>(new GameObject("Room"));
 		SVInjector.Wizard_RoomMatch_RoomBase_AttachEvent(root);
+		return root;
+	}
+
+	[Fact]
+	public void JoinModeRoomIsPostedWithItsReasonAndRemovedWhenMatchingStarts()
+	{
+		UILabel root = RoomScreen();
+		int room = PlayerStaticData.UserViewerID;
 		Host.Button(root.gameObject, "切磋").Click();
 		EngineLoop.Settle();
 		Assert.Contains("已发布房间: " + room, Host.Texts(root.gameObject));
@@ -249,12 +258,8 @@ public class ServerJobTests
 	[Fact]
 	public void RoomUiHidesOutsideJoinModeAndLeavingTheRoomRemovesItOnce()
 	{
-		Host.NewGame(c => c["language"] = 1);
-		Host.Start();
+		UILabel root = RoomScreen();
 		int room = PlayerStaticData.UserViewerID;
-		RoomBase.ConnectController = new RoomConnectController { Mode = RoomConnectController.eMODE.JOIN, RoomId = room };
-		UILabel root = NGUITools.AddChild<UILabel>(new GameObject("Room"));
-		SVInjector.Wizard_RoomMatch_RoomBase_AttachEvent(root);
 		Host.Button(root.gameObject, "直接发布").Click();
 		RoomBase.ConnectController.Mode = RoomConnectController.eMODE.PLAY_WITH_GUEST;
 		SVInjector.Wizard_RoomMatch_RoomBase_AttachEvent(root);
