@@ -38,8 +38,6 @@ namespace UnityEngine
 		public Transform transform { get; }
 		public bool activeSelf { get; private set; } = true;
 
-		public GameObject() : this("GameObject") {}
-
 		public GameObject(string name)
 		{
 			this.name = name;
@@ -109,10 +107,7 @@ namespace UnityEngine
 		}
 	}
 
-	public class Behaviour : Component
-	{
-		public bool enabled = true;
-	}
+	public class Behaviour : Component {}
 
 	public class MonoBehaviour : Behaviour
 	{

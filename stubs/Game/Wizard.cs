@@ -161,14 +161,7 @@ namespace Wizard
 
 	public class ReplayDetailTask : NetworkTask
 	{
-		public int viewer_id;
-		public string battle_id;
-
-		public void SetParameter(int viewer_id, string battle_id)
-		{
-			this.viewer_id = viewer_id;
-			this.battle_id = battle_id;
-		}
+		public void SetParameter(int viewer_id, string battle_id) {}
 	}
 
 	public class GetDeckDataFromCodeTask : NetworkTask {}
