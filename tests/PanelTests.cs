@@ -5,24 +5,10 @@ using LitJson;
 using MeldeRia;
 using UnityEngine;
 using Wizard;
-using Wizard.Scripts.Network.Data.TableData.Ranking;
 using Xunit;
 
 public class PanelTests
 {
-	/// <summary>
-	/// The page menu as the game wakes it, with master point histories outside the top 10,000
-	/// for the master-rank form the top bar posts.
-	/// </summary>
-	internal static TopBar Page()
-	{
-		for (int i = 0; i < 2; i++)
-		{
-			Data.MyMasterPointHistories.Add(new MasterPointHistory { rankingHistories = { new RankingHistory() } });
-		}
-		return Host.MyPage();
-	}
-
 	static UIButton Logo(TopBar bar)
 	{
 		return bar.NameLabel.transform.GetChild(0).GetComponent<UIButton>();
@@ -37,7 +23,7 @@ public class PanelTests
 		Host.NewGame(c => c["language"] = 1);
 		before?.Invoke();
 		Host.Start();
-		Logo(Page()).Click();
+		Logo(Host.MyPage()).Click();
 		Transform page = MyPageMenu.Instance.transform;
 		return page.GetChild(page.childCount - 1).gameObject;
 	}
@@ -140,7 +126,7 @@ public class PanelTests
 		Assert.True(matches[0].activeSelf);
 		Assert.Equal(new[] { "在线" }, Host.Texts(matches[1]));
 
-		TopBar bar = Page();
+		TopBar bar = Host.MyPage();
 		Assert.False(frame.activeSelf);
 		Logo(bar).Click();
 		Assert.True(frame.activeSelf);

@@ -123,7 +123,7 @@ public class ServerJobTests
 	{
 		Host.NewGame(c => c["serverUrl"] = "http://127.0.0.1:9/");
 		Host.Start();
-		PanelTests.Page();
+		Host.MyPage();
 		EngineLoop.Settle();
 		Assert.False(File.Exists(Application.persistentDataPath + "/battles_" + PlayerStaticData.UserViewerID + ".sav"));
 	}
@@ -179,7 +179,7 @@ public class ServerJobTests
 		int id = PlayerStaticData.UserViewerID;
 		Post("battlerecord", "BattleID", "Sold", "PlayerViewerID", "I" + id);
 		Host.Start();
-		PanelTests.Page();
+		Host.MyPage();
 		EngineLoop.Settle();
 		DeckData deck = RankBattle();
 		SVInjector.deckSelectEnd_FreeAndRankMatchDeckSelectEnd(deck);
