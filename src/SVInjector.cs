@@ -831,11 +831,8 @@ namespace MeldeRia
 
 				string skill = addCard.BaseParameter.Skill;
 				string option = addCard.BaseParameter.SkillOption;
-				// An empty skill or option returns here, which also skips the class refresh and
-				// the voice line below.
-				if (String.IsNullOrEmpty(skill) || String.IsNullOrEmpty(option)) return;
 				string timing = addCard.BaseParameter.SkillTiming;
-				if (!String.IsNullOrEmpty(timing) && timing.Contains("when_play") && skill.Contains("spell_charge") && option.Contains("add_charge="))
+				if (!String.IsNullOrEmpty(skill) && !String.IsNullOrEmpty(option) && !String.IsNullOrEmpty(timing) && timing.Contains("when_play") && skill.Contains("spell_charge") && option.Contains("add_charge="))
 				{
 					int value = 0;
 					try

@@ -978,14 +978,16 @@ namespace MeldeRia
         }
 
         /// <summary>
-        /// Resets per-battle counters, the tab, card-line timing and the deck-side choice. Slot
-        /// arrays and slot counters are reset by InitMyDeck and InitEnemyDeck instead, and the
-        /// texture cache is kept.
+        /// Resets per-battle counters, the enemy play and hand slot counters, the tab, card-line
+        /// timing and the deck-side choice. Deck slot arrays and counters are reset by InitMyDeck
+        /// and InitEnemyDeck instead, and the texture cache is kept.
         /// </summary>
         public void ClearBattleData()
         {
             enemy_play_card_dic.Clear();
             enemy_hand_card_dic.Clear();
+            enemy_play_card_type_sum = 0;
+            enemy_hand_card_type_sum = 0;
             enemy_deck_card_dic.Clear();
             enemy_class_string = "";
             current_tab_index = 0;
@@ -1081,14 +1083,14 @@ namespace MeldeRia
 
         /// <summary>
         /// Picks the watch-out text from the enemy class id, the enemy's PpTotal, whether the
-        /// battle is a rank, room or colosseum match, and whether the current format is Rotation.
+        /// battle is a rank, room or colosseum match, and whether the current format is Unlimited.
         /// battle_enemy must be set before UpdateThinkingTime reaches this.
         /// </summary>
         private void UpdateWatchOutText()
         {
             DataMgr.BattleType battle_type = GameMgr.GetIns().GetDataMgr().m_BattleType;
             bool is_match_battle = battle_type == DataMgr.BattleType.RankBattle || battle_type == DataMgr.BattleType.RoomBattle || battle_type == DataMgr.BattleType.ColosseumBattle;
-            watchout_label.text = SenResMgr.GetInstance().GetWatchOutText(GameMgr.GetIns().GetDataMgr().GetEnemyClassId(), battle_enemy.PpTotal, is_match_battle, Wizard.Data.CurrentFormat == Wizard.Format.Rotation);
+            watchout_label.text = SenResMgr.GetInstance().GetWatchOutText(GameMgr.GetIns().GetDataMgr().GetEnemyClassId(), battle_enemy.PpTotal, is_match_battle, Wizard.Data.CurrentFormat == Wizard.Format.Unlimited);
         }
 
         /// <summary>

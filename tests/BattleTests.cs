@@ -121,6 +121,8 @@ public class BattleTests
 		Assert.Equal(mine, Slots());
 		Click("职业");
 		Assert.Equal("", DeckLabel());
+		Click("对手");
+		Assert.Empty(Slots());
 	}
 
 	[Fact]
@@ -215,6 +217,15 @@ public class BattleTests
 	}
 
 	[Fact]
+	public void OpponentSpellWithoutASkillStillRaisesTheClassCountersAndSpeaks()
+	{
+		Battle(new[] { 100111010 }, new[] { 100311010 }, c => c["showCardWords"] = 1);
+		Click("职业");
+		Assert.Equal("燃烧吧!", Line(() => SVInjector.Wizard_Battle_UI_BattleLogUtility_BuildTextPlay(Enemy(100011020)), 0.9f));
+		Assert.Equal("魔力增幅: 1\n玛纳利亚: 0", DeckLabel());
+	}
+
+	[Fact]
 	public void OpponentDeckTakesNewCardsOnlyInReplays()
 	{
 		Battle(new[] { 100111010 }, new[] { 100311010, 100321010 });
@@ -273,6 +284,20 @@ public class BattleTests
 		Assert.False(timer.activeSelf);
 		SVInjector.TurnEndTimeController_UpdateTimerCountDown(60f);
 		Assert.Equal(new[] { "剩余时间: 60秒", "2费 中立伤害  3费 单体伤害\n" }, Host.Texts(timer));
+	}
+
+	[Fact]
+	public void WatchOutEntriesMarkedUnlimitedShowInUnlimitedBattlesOnly()
+	{
+		Battle(new[] { 100011010 }, new[] { 100311010 }, c => c["showWatchOut"] = 1);
+		enemy.PpTotal = 5;
+		GameObject timer = panel.transform.GetChild(2).gameObject;
+		SVInjector.TurnEndTimeController_UpdateTimerCountDown(30f);
+		Assert.DoesNotContain("6费 全场清除", Host.Texts(timer)[1]);
+		SVInjector.OperateMgr_PlayerTurnEnd();
+		Wizard.Data.CurrentFormat = Wizard.Format.Unlimited;
+		SVInjector.TurnEndTimeController_UpdateTimerCountDown(30f);
+		Assert.Contains("6费 全场清除", Host.Texts(timer)[1]);
 	}
 
 	[Fact]

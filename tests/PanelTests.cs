@@ -106,6 +106,17 @@ public class PanelTests
 		Logo(MyPageMenu.Instance.TopBar).Click();
 		Assert.False(frame.activeSelf);
 		Assert.True(item.activeSelf);
+
+		// The game leaves the page menu for a battle and makes a new one after it.
+		Object.Destroy(MyPageMenu.Instance.gameObject);
+		SVInjector.deckSelectEnd_FreeAndRankMatchDeckSelectEnd(ServerJobTests.RankBattle());
+		SVInjector.NetworkBattleManagerBase_FinishBattleEffect(BattleMgrBase.BATTLE_RESULT_TYPE.WIN);
+		Logo(Host.MyPage()).Click();
+		Transform page = MyPageMenu.Instance.transform;
+		frame = page.GetChild(page.childCount - 1).gameObject;
+		Assert.True(frame.activeSelf);
+		Host.Button(frame, "数据统计").Click();
+		Assert.Equal(new[] { "精灵", "先手率 100% (1/1)" }, Host.Texts(Tab(frame, 2)).SkipWhile(t => t != "精灵").Take(2));
 		string saved = File.ReadAllText(Host.CfgPath);
 		Host.NewGame();
 		File.WriteAllText(Host.CfgPath, saved);

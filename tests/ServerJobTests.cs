@@ -58,7 +58,7 @@ public class ServerJobTests
 	/// list (the battle's replay is the first against this opponent, not the first of all) and
 	/// the replay detail the game fetches; gives the deck.
 	/// </summary>
-	static DeckData RankBattle()
+	internal static DeckData RankBattle()
 	{
 		int id = PlayerStaticData.UserViewerID;
 		DataMgr data_mgr = GameMgr.GetIns().GetDataMgr();

@@ -12,9 +12,11 @@ namespace UnityEngine
 	public class Object
 	{
 		public virtual string name { get; set; }
+		internal bool destroyed;
 
 		/// <summary>
-		/// A GameObject leaves the tree; a component leaves its GameObject, as in the engine.
+		/// A GameObject leaves the tree; a component leaves its GameObject, as in the engine. What
+		/// is destroyed compares equal to null from then on.
 		/// </summary>
 		public static void Destroy(Object obj)
 		{
@@ -23,11 +25,35 @@ namespace UnityEngine
 				go.transform.SetParent(null);
 				GameObject.roots.Remove(go);
 				EngineLoop.StopRoutines(go);
+				go.MarkDestroyed();
 			}
 			else if (obj is Component c && c.gameObject != null)
 			{
 				c.gameObject.components.Remove(c);
+				c.destroyed = true;
 			}
+		}
+
+		public static bool operator ==(Object a, Object b)
+		{
+			bool a_null = ReferenceEquals(a, null) || a.destroyed;
+			bool b_null = ReferenceEquals(b, null) || b.destroyed;
+			return (a_null && b_null) || ReferenceEquals(a, b);
+		}
+
+		public static bool operator !=(Object a, Object b)
+		{
+			return !(a == b);
+		}
+
+		public override bool Equals(object other)
+		{
+			return other is Object o && this == o;
+		}
+
+		public override int GetHashCode()
+		{
+			return base.GetHashCode();
 		}
 	}
 
@@ -61,6 +87,22 @@ namespace UnityEngine
 			if (!value)
 			{
 				EngineLoop.StopRoutines(this);
+			}
+		}
+
+		/// <summary>
+		/// This object, its components and all under it are destroyed.
+		/// </summary>
+		internal void MarkDestroyed()
+		{
+			destroyed = true;
+			foreach (Component c in components)
+			{
+				c.destroyed = true;
+			}
+			for (int i = 0; i < transform.childCount; i++)
+			{
+				transform.GetChild(i).gameObject.MarkDestroyed();
 			}
 		}
 
