@@ -67,12 +67,16 @@ namespace MeldeRia
 			get { return GetInstance().getCfg().serverUrl; }
 		}
 
+		string CfgPath()
+		{
+			return Application.dataPath + "/patch/cfg/sen.cfg";
+		}
+
 		public SenCfg getCfg()
 		{
 			if(cfg == null)
 			{
-				string path = Application.dataPath + "/patch/cfg/sen.cfg";
-				cfg = File.Exists(path) ? JsonMapper.ToObject<SenCfg>(File.ReadAllText(path)) : new SenCfg();
+				cfg = File.Exists(CfgPath()) ? JsonMapper.ToObject<SenCfg>(File.ReadAllText(CfgPath())) : new SenCfg();
 				ex_font = File.Exists(Application.dataPath + "/patch/assets/font_sen.unity3d");
 			}
 			return cfg;
@@ -83,7 +87,7 @@ namespace MeldeRia
 			JsonWriter writer = new JsonWriter();
 			writer.PrettyPrint = true;
 			JsonMapper.ToJson(getCfg(), writer);
-			File.WriteAllText(Application.dataPath + "/patch/cfg/sen.cfg", writer.ToString());
+			File.WriteAllText(CfgPath(), writer.ToString());
 		}
 	}
 }

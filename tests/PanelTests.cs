@@ -24,6 +24,12 @@ public class PanelTests
 		before?.Invoke();
 		Host.Start();
 		Logo(Host.MyPage()).Click();
+		return Frame();
+	}
+
+	// The panel's frame: the page menu's last child.
+	static GameObject Frame()
+	{
 		Transform page = MyPageMenu.Instance.transform;
 		return page.GetChild(page.childCount - 1).gameObject;
 	}
@@ -112,8 +118,7 @@ public class PanelTests
 		SVInjector.deckSelectEnd_FreeAndRankMatchDeckSelectEnd(ServerJobTests.RankBattle());
 		SVInjector.NetworkBattleManagerBase_FinishBattleEffect(BattleMgrBase.BATTLE_RESULT_TYPE.WIN);
 		Logo(Host.MyPage()).Click();
-		Transform page = MyPageMenu.Instance.transform;
-		frame = page.GetChild(page.childCount - 1).gameObject;
+		frame = Frame();
 		Assert.True(frame.activeSelf);
 		Host.Button(frame, "数据统计").Click();
 		Assert.Equal(new[] { "精灵", "先手率 100% (1/1)" }, Host.Texts(Tab(frame, 2)).SkipWhile(t => t != "精灵").Take(2));
