@@ -995,8 +995,8 @@ namespace MeldeRia
 
 		/// <summary>
 		/// Responses containing "data_headers" pass through. Any other text is replaced by the
-		/// bytes kept earlier, decoded with Encoding.Default, the system code page. GetString
-		/// throws ArgumentNullException if no bytes were kept.
+		/// bytes kept earlier, decoded as UTF-8. GetString throws ArgumentNullException if no bytes
+		/// were kept.
 		/// </summary>
 		public static string Network_Connect(string text)
 		{
@@ -1004,7 +1004,7 @@ namespace MeldeRia
 			{
 				return text;
 			}
-			return Encoding.Default.GetString(GetInstance().deck_code_bytes);
+			return Encoding.UTF8.GetString(GetInstance().deck_code_bytes);
 		}
 
 		public static void MyPageItemBattle_OnPushRankMatch()

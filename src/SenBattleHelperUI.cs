@@ -83,7 +83,7 @@ namespace MeldeRia
         /// </summary>
         private void LoadNextTexture(Texture tx)
         {
-            if (!string.IsNullOrEmpty(my_deck_card_name_arr[my_deck_tx_load_sum]) && card_head_texture_dic.ContainsKey(my_deck_card_name_arr[my_deck_tx_load_sum]))
+            if (!string.IsNullOrEmpty(my_deck_card_name_arr[my_deck_tx_load_sum]) && !card_head_texture_dic.ContainsKey(my_deck_card_name_arr[my_deck_tx_load_sum]))
             {
                 card_head_texture_dic.Add(my_deck_card_name_arr[my_deck_tx_load_sum], tx);
             }
@@ -100,7 +100,7 @@ namespace MeldeRia
         /// </summary>
         private void LoadEnemyNextTexture(Texture tx)
         {
-            if (!string.IsNullOrEmpty(enemy_deck_card_name_arr[enemy_deck_tx_load_sum]) && card_head_texture_dic.ContainsKey(enemy_deck_card_name_arr[enemy_deck_tx_load_sum]))
+            if (!string.IsNullOrEmpty(enemy_deck_card_name_arr[enemy_deck_tx_load_sum]) && !card_head_texture_dic.ContainsKey(enemy_deck_card_name_arr[enemy_deck_tx_load_sum]))
             {
                 card_head_texture_dic.Add(enemy_deck_card_name_arr[enemy_deck_tx_load_sum], tx);
             }
@@ -114,9 +114,9 @@ namespace MeldeRia
         /// <summary>
         /// Requests the header texture for a slot, passing whether the card's Life is positive and
         /// LoadNextTexture as the continuation. If card_head_texture_dic already holds a texture
-        /// for the slot's name, that texture is applied at once and the cursor moves on. The caller
-        /// must first set my_deck_tx_load_sum to the index of tex, because the cache lookup reads
-        /// the name at the cursor rather than deriving it from card_id.
+        /// for the slot's name, that texture is applied at once and the cursor moves on, with no
+        /// request. The caller must first set my_deck_tx_load_sum to the index of tex, because the
+        /// cache lookup reads the name at the cursor rather than deriving it from card_id.
         /// </summary>
         private void LoadCardHeaderTexture(int card_id, UITexture tex)
         {
@@ -129,6 +129,7 @@ namespace MeldeRia
                 {
                     LoadCardHeaderTexture(my_deck_card_type_arr[my_deck_tx_load_sum], my_deck_textures[my_deck_tx_load_sum]);
                 }
+                return;
             }
             DetailPanelControl.LoadCardHeaderTexture(card_id, Wizard.CardMaster.GetInstance().GetCardParameterFromId(card_id).Life > 0, tex, false, false, LoadNextTexture);
         }
@@ -146,8 +147,9 @@ namespace MeldeRia
                 enemy_deck_tx_load_sum++;
                 if (enemy_deck_tx_load_sum < enemy_deck_card_type_sum)
                 {
-                    LoadCardHeaderTexture(enemy_deck_card_type_arr[enemy_deck_tx_load_sum], enemy_deck_textures[enemy_deck_tx_load_sum]);
+                    LoadEnemyDeckCardHeaderTexture(enemy_deck_card_type_arr[enemy_deck_tx_load_sum], enemy_deck_textures[enemy_deck_tx_load_sum]);
                 }
+                return;
             }
             DetailPanelControl.LoadCardHeaderTexture(card_id, Wizard.CardMaster.GetInstance().GetCardParameterFromId(card_id).Life > 0, tex, false, false, LoadEnemyNextTexture);
         }

@@ -2,10 +2,10 @@
  * Loads patched asset bundles, JSON tables and text replacement lists from the game's data folder,
  * and answers lookups on them for the rest of the add-on. One shared instance holds every table.
  * RegisterAssets, LoadJsonText and LoadReplaceText fill the tables, and they must run before the
- * getters, because the JSON and replacement tables stay null until loaded. SenStringReplace
- * translates card text in two passes over line-paired source and target lists, then optionally
- * runs it through SenTool.CHS2CHT. LoadJsonText also fetches draft scores from the companion
- * server and rewrites the local copy. SenHttpMgr writes the ten_thousand fields.
+ * getters, because the JSON and replacement tables stay null, and find nothing, until loaded.
+ * SenStringReplace translates card text in two passes over line-paired source and target lists,
+ * then optionally runs it through SenTool.CHS2CHT. LoadJsonText also fetches draft scores from
+ * the companion server and rewrites the local copy. SenHttpMgr writes the ten_thousand fields.
  */
 using System.Collections.Generic;
 using System.Text;
@@ -204,12 +204,13 @@ namespace MeldeRia
 				{
 					string txt = streamReader.ReadToEnd();
 					streamReader.Close();
-					string[] files = txt.Split(new char[] { '\n' });						
+					// Splitting on both line ends and dropping empty entries skips blank lines
+					// and the one after a final newline.
+					string[] files = txt.Split(new char[] { '\n', '\r' }, StringSplitOptions.RemoveEmptyEntries);						
 					foreach (string file in files) 
 					{
 						string[] nameAndPath = file.Split(new char[] { '|' });
-						// The path is trimmed, which drops a trailing '\r' left by splitting on
-						// '\n' alone.
+						// The path is trimmed of any spaces around it.
 						RegisterAsset(nameAndPath[0], nameAndPath[1].Trim());
 					}
 				}
@@ -290,8 +291,8 @@ namespace MeldeRia
 			BestHTTP.HTTPRequest request = new BestHTTP.HTTPRequest(new Uri(SenCfgMgr.ServerUrl + "2p"),
 				delegate(BestHTTP.HTTPRequest req, BestHTTP.HTTPResponse res)
 				{
-					// With no response or no body, the locally loaded table is kept.
-					if(res != null && res.DataAsText != null)
+					// With no response, an error status or no body, the locally loaded table is kept.
+					if(res != null && res.IsSuccess && res.DataAsText != null)
 					{
 						string json = res.DataAsText;
 						// Replaces the whole table, then rewrites 2p.json with the same text so
@@ -348,9 +349,9 @@ namespace MeldeRia
 						string txt = streamReader.ReadToEnd();
 						streamReader.Close();
 						ArrayList list = new ArrayList();
-						// Lines are split on '\n' only. SenStringReplace trims each entry before
-						// use.
-						list.AddRange(txt.Split(new char[] { '\n' }));
+						// Lines are split on '\n' only, after line ends at the file's end are
+						// dropped. SenStringReplace trims each entry before use.
+						list.AddRange(txt.TrimEnd('\r', '\n').Split(new char[] { '\n' }));
 						switch (i)
 						{
 							case 0:
@@ -398,7 +399,7 @@ namespace MeldeRia
 		/// <summary>
 		/// Picks the source lists by is_en and the target lists by is_cht and is_en. It applies
 		/// every regex pair, then every literal pair, each in file order, so earlier rules change
-		/// the text that later rules see.
+		/// the text that later rules see. A group whose source or target file is missing is skipped.
 		/// </summary>
 		public string SenStringReplace(string text, bool is_en, bool is_cht)
 		{
@@ -415,7 +416,7 @@ namespace MeldeRia
 				{
 					dst_regex_array = is_en ? chs_en_regex_array : chs_jp_regex_array;
 				}
-				int count1 = src_regex_array.Count;
+				int count1 = (src_regex_array == null || dst_regex_array == null) ? 0 : src_regex_array.Count;
 				for(int i = 0; i < count1; i++)
 				{
 					Regex rx = new Regex( ((string)src_regex_array[i]).Trim() );
@@ -435,7 +436,7 @@ namespace MeldeRia
 			{
 				dst_common_array = is_en ? chs_en_common_array : chs_jp_common_array;
 			}
-			int count2 = src_common_array.Count;
+			int count2 = (src_common_array == null || dst_common_array == null) ? 0 : src_common_array.Count;
 			for(int i = 0; i < count2; i++)
 			{
 				// A plain string replace with no regex meaning, and every occurrence is replaced.
@@ -508,7 +509,7 @@ namespace MeldeRia
 		/// </summary>
 		public string GetCardShortName(int card_id)
 		{
-			if(card_name_dic.ContainsKey("CN_" + card_id))
+			if(card_name_dic != null && card_name_dic.ContainsKey("CN_" + card_id))
 			{
 				if (SenCfgMgr.GetInstance ().getCfg ().language == 0) {
 					return SenTool.CHS2CHT(card_name_dic["CN_" + card_id]);
@@ -523,7 +524,7 @@ namespace MeldeRia
 		/// </summary>
 		public string GetJsonString(string name)
 		{
-			if(string_dic.ContainsKey(name))
+			if(string_dic != null && string_dic.ContainsKey(name))
 			{
 				if (SenCfgMgr.GetInstance().getCfg().language == 0)
 				{
@@ -594,7 +595,7 @@ namespace MeldeRia
 
 		public string GetCardWords(string id, string tag)
 		{
-			if(card_words_dic.ContainsKey(id))
+			if(card_words_dic != null && card_words_dic.ContainsKey(id))
 			{
 				Dictionary<string, string> dic = card_words_dic[id];
 				if(dic.ContainsKey(tag))

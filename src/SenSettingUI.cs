@@ -255,9 +255,9 @@ namespace MeldeRia
 		}
 
 		/// <summary>
-		/// Redraws the statistics table in place. It removes every label in the tab except the
-		/// previous/next captions, then adds a title and one row for each of the eight classes
-		/// chara_1..chara_8, starting at y = 90 with each row 32 units below the last.
+		/// Redraws the statistics table in place. It removes every label in the tab, with its
+		/// GameObject, except the previous/next captions, then adds a title and one row for each of
+		/// the eight classes chara_1..chara_8, starting at y = 90 with each row 32 units below the last.
 		/// </summary>
 		public void UpdateDataStatistic(UISprite frame_sp, UIWidget tab_widget)
 		{
@@ -268,7 +268,7 @@ namespace MeldeRia
 			foreach(UILabel label in children)
 			{
 				if(label.text!=previous_text && label.text!=next_text){
-					UnityEngine.Object.Destroy(label);
+					UnityEngine.Object.Destroy(label.gameObject);
 				}
 			}
 
@@ -470,9 +470,9 @@ namespace MeldeRia
 				HTTPRequest req = new HTTPRequest(new System.Uri(SenCfgMgr.ServerUrl +"rooms"), 
 					delegate(HTTPRequest request, HTTPResponse response)
 					{
-						// A failed request or an empty body leaves the previous room list on
-						// screen.
-						if (response == null )
+						// A failed request, an error status or an empty body leaves the previous
+						// room list on screen.
+						if (response == null || !response.IsSuccess)
 						{
 							return;
 						}

@@ -120,6 +120,11 @@ public class HookTests
 	{
 		Host.NewGame();
 		Host.Start();
+		// A player with no master ranking entry in either format: the top bar posts nothing.
+		Data.MyMasterPointHistories.Add(new MasterPointHistory());
+		Data.MyMasterPointHistories.Add(new MasterPointHistory());
+		Host.MyPage();
+		EngineLoop.Settle();
 		int point = BelowServed(true, 1);
 		Histories(5, point, 0, 0);
 		SVInjector.MyPageItemBattle_OnPushRankMatch();

@@ -13,7 +13,6 @@ using LitJson;
 using MeldeRia;
 using UnityEngine;
 using Wizard;
-using Wizard.Scripts.Network.Data.TableData.Ranking;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -121,15 +120,10 @@ public static class Host
 
 	/// <summary>
 	/// The game's page menu with its top bar and three page items (the third the battle one),
-	/// woken as the game does; gives the top bar. Without master point histories of its own, the
-	/// game has two outside the top 10,000 for the master-rank form the top bar posts.
+	/// woken as the game does; gives the top bar.
 	/// </summary>
 	public static TopBar MyPage()
 	{
-		while (Data.MyMasterPointHistories.Count < 2)
-		{
-			Data.MyMasterPointHistories.Add(new MasterPointHistory { rankingHistories = { new RankingHistory() } });
-		}
 		GameObject page = new GameObject("MyPageMenu");
 		MyPageMenu.Instance = page.AddComponent<MyPageMenu>();
 		TopBar top_bar = NGUITools.AddChild<TopBar>(page);

@@ -119,13 +119,17 @@ public class ServerJobTests
 	}
 
 	[Fact]
-	public void UnreachableServerFailsQuietlyAndWritesNoRecordsFile()
+	public void UnreachableOrErringServerFailsQuietlyAndWritesNoRecordsFile()
 	{
-		Host.NewGame(c => c["serverUrl"] = "http://127.0.0.1:9/");
-		Host.Start();
-		Host.MyPage();
-		EngineLoop.Settle();
-		Assert.False(File.Exists(Application.persistentDataPath + "/battles_" + PlayerStaticData.UserViewerID + ".sav"));
+		// No server at all, then the server answering 404 with an empty body.
+		foreach (Action<JsonData> server in new Action<JsonData>[] { c => c["serverUrl"] = "http://127.0.0.1:9/", c => c["serverUrl"] = (string)c["serverUrl"] + "missing/" })
+		{
+			Host.NewGame(server);
+			Host.Start();
+			Host.MyPage();
+			EngineLoop.Settle();
+			Assert.False(File.Exists(Application.persistentDataPath + "/battles_" + PlayerStaticData.UserViewerID + ".sav"));
+		}
 	}
 
 	[Fact]

@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.IO.Compression;
 using LitJson;
@@ -28,15 +29,33 @@ public class StartUpTests
 	}
 
 	[Fact]
-	public void UnreachableServerKeepsTheLocalScores()
+	public void UnreachableOrErringServerKeepsTheLocalScores()
 	{
-		Host.NewGame(c => c["serverUrl"] = "http://127.0.0.1:1/");
-		string path = Application.dataPath + "/patch/json/2p.json";
-		File.WriteAllText(path, "{\"100011010\": \"7\"}");
+		// No server at all, then the server answering 404 with an empty body.
+		foreach (Action<JsonData> server in new Action<JsonData>[] { c => c["serverUrl"] = "http://127.0.0.1:1/", c => c["serverUrl"] = (string)c["serverUrl"] + "missing/" })
+		{
+			Host.NewGame(server);
+			string path = Application.dataPath + "/patch/json/2p.json";
+			File.WriteAllText(path, "{\"100011010\": \"7\"}");
+			Host.Start();
+			EngineLoop.Settle();
+			Assert.Equal(7, SenResMgr.GetInstance().GetCard2PScore(100011010));
+			Assert.Equal("{\"100011010\": \"7\"}", File.ReadAllText(path));
+		}
+	}
+
+	[Fact]
+	public void MissingOptionalTablesLeaveTheirTextsEmpty()
+	{
+		Host.NewGame();
+		foreach (string file in new[] { "card_name.json", "card_words.json", "string.json" })
+		{
+			File.Delete(Application.dataPath + "/patch/json/" + file);
+		}
 		Host.Start();
-		EngineLoop.Settle();
-		Assert.Equal(7, SenResMgr.GetInstance().GetCard2PScore(100011010));
-		Assert.Equal("{\"100011010\": \"7\"}", File.ReadAllText(path));
+		Assert.Equal("", SenResMgr.GetInstance().GetJsonString("splash_text_0"));
+		Assert.Null(SenResMgr.GetInstance().GetCardShortName(100011010));
+		Assert.Equal("", SenResMgr.GetInstance().GetCardWords("100011020", "Play"));
 	}
 
 	static void Bundle(string file, string entry)
@@ -51,8 +70,8 @@ public class StartUpTests
 	public void ListedAssetsLoadFromTheirBundlesAndTheFontBundleWins()
 	{
 		Host.NewGame();
-		// A CRLF line: the path's trailing '\r' must not reach the file name.
-		File.WriteAllText(Application.dataPath + "/patch/assets/filelist", "UI/Logo|patch/assets/logo.unity3d\r\nFont/Sen|patch/assets/font_sen.unity3d");
+		// CRLF lines, a blank one and a final line end: no '\r' reaches a file name.
+		File.WriteAllText(Application.dataPath + "/patch/assets/filelist", "UI/Logo|patch/assets/logo.unity3d\r\n\r\nFont/Sen|patch/assets/font_sen.unity3d\r\n");
 		Bundle("logo.unity3d", "art/logo.png");
 		Bundle("font_sen.unity3d", "assets/font/Sen.ttf");
 		Host.Start();

@@ -97,7 +97,9 @@ public class TextTests
 	{
 		Host.NewGame();
 		Lists("jp_regex.txt", "J(\\d)", "s$1", "t$1");
-		Lists("jp_common.txt", "t1", "x", "后");
+		// Lists that end with a line end, and a missing English literal list.
+		Lists("jp_common.txt", "t1\n", "x\n", "后\n");
+		File.Delete(Application.dataPath + "/patch/replace/en_common.txt");
 		Host.Start();
 		Assert.Equal("後", Mission("J1"));
 		SenCfgMgr.GetInstance().getCfg().language = 1;

@@ -15,6 +15,7 @@ namespace BestHTTP
 	public class HTTPResponse
 	{
 		public string DataAsText;
+		public bool IsSuccess;
 	}
 
 	public class HTTPRequest
@@ -57,7 +58,7 @@ namespace BestHTTP
 					}
 					using (HttpResponseMessage answer = await client.SendAsync(message))
 					{
-						response = new HTTPResponse { DataAsText = await answer.Content.ReadAsStringAsync() };
+						response = new HTTPResponse { DataAsText = await answer.Content.ReadAsStringAsync(), IsSuccess = answer.IsSuccessStatusCode };
 					}
 				}
 				catch (Exception)
