@@ -95,6 +95,16 @@ public static class Host
 		}
 	}
 
+	/// <summary>
+	/// Settings edits for NewGame that point the add-on at no server at all, then at the server
+	/// answering 404 with an empty body.
+	/// </summary>
+	public static readonly Action<JsonData>[] FailingServers =
+	{
+		c => c["serverUrl"] = "http://127.0.0.1:9/",
+		c => c["serverUrl"] = (string)c["serverUrl"] + "missing/",
+	};
+
 	public static string CfgPath
 	{
 		get { return Application.dataPath + "/patch/cfg/sen.cfg"; }

@@ -121,8 +121,7 @@ public class ServerJobTests
 	[Fact]
 	public void UnreachableOrErringServerFailsQuietlyAndWritesNoRecordsFile()
 	{
-		// No server at all, then the server answering 404 with an empty body.
-		foreach (Action<JsonData> server in new Action<JsonData>[] { c => c["serverUrl"] = "http://127.0.0.1:9/", c => c["serverUrl"] = (string)c["serverUrl"] + "missing/" })
+		foreach (Action<JsonData> server in Host.FailingServers)
 		{
 			Host.NewGame(server);
 			Host.Start();

@@ -31,8 +31,7 @@ public class StartUpTests
 	[Fact]
 	public void UnreachableOrErringServerKeepsTheLocalScores()
 	{
-		// No server at all, then the server answering 404 with an empty body.
-		foreach (Action<JsonData> server in new Action<JsonData>[] { c => c["serverUrl"] = "http://127.0.0.1:1/", c => c["serverUrl"] = (string)c["serverUrl"] + "missing/" })
+		foreach (Action<JsonData> server in Host.FailingServers)
 		{
 			Host.NewGame(server);
 			string path = Application.dataPath + "/patch/json/2p.json";
