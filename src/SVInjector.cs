@@ -1187,16 +1187,16 @@ namespace MeldeRia
 		public static PackOpenDetail GachaUI_OnPackOpenRequestFinished(PackOpenDetail data)
 		{
 			int sum = 0;
-			int sum2462 = 0;
+			int legend_sum = 0;
 			foreach (CardPack pack in data.pack_list)
 			{
 				sum++;
 				if (CardMaster.GetInstance().GetCardParameterFromId(pack.card_id).Rarity > 3)
 				{
-					sum2462++;
+					legend_sum++;
 				}
 			}
-			SenSavMgr.GetInstance().UpdateCardPackSum(sum / 8, sum2462);
+			SenSavMgr.GetInstance().UpdateCardPackSum(sum / 8, legend_sum);
 			return data;
 		}
 
