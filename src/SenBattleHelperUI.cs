@@ -533,9 +533,9 @@ namespace MeldeRia
             // Sorts slots by ascending cost. LINQ orderby is stable, so equal costs keep slot
             // order; slot costs 3, 1, 3 place slot 1 first, then slots 0 and 2. Only positions
             // change, not slot indices, so the arrays and the unshown set stay aligned.
-            IOrderedEnumerable<KeyValuePair<int, int>> sortedObjDic_desc = from objDic in obj_dic orderby objDic.Value ascending select objDic;
+            IOrderedEnumerable<KeyValuePair<int, int>> sorted_obj_dic = from objDic in obj_dic orderby objDic.Value ascending select objDic;
             int count = 0;
-            foreach (KeyValuePair<int, int> kvp in sortedObjDic_desc)
+            foreach (KeyValuePair<int, int> kvp in sorted_obj_dic)
             {
                 if (kvp.Key < MAX_DECK_SUM)
                 {
@@ -615,9 +615,9 @@ namespace MeldeRia
                     obj_dic.Add(i, enemy_deck_card_cost_arr[i]);
                 }
             }
-            IOrderedEnumerable<KeyValuePair<int, int>> sortedObjDic_desc = from objDic in obj_dic orderby objDic.Value ascending select objDic;
+            IOrderedEnumerable<KeyValuePair<int, int>> sorted_obj_dic = from objDic in obj_dic orderby objDic.Value ascending select objDic;
             int count = 0;
-            foreach (KeyValuePair<int, int> kvp in sortedObjDic_desc)
+            foreach (KeyValuePair<int, int> kvp in sorted_obj_dic)
             {
                 if (kvp.Key < MAX_DECK_SUM)
                 {
@@ -667,12 +667,12 @@ namespace MeldeRia
                     }
                     show_name = DoWithCardName(show_name);
 
-                    int play_card_num = enemy_hand_card_dic[card_name];
-                    enemy_hand_textures[i].transform.GetChild(0).GetComponent<UILabel>().text = "[" + play_card_num + "]" + show_name;
+                    int hand_card_num = enemy_hand_card_dic[card_name];
+                    enemy_hand_textures[i].transform.GetChild(0).GetComponent<UILabel>().text = "[" + hand_card_num + "]" + show_name;
                     // A hand count of zero hides the slot and records it in
                     // enemy_hand_unshown_set, so ShowEnemyTX keeps it hidden. A positive count
                     // removes the slot from the set and shows it.
-                    if (play_card_num < 1)
+                    if (hand_card_num < 1)
                     {
                         if (!enemy_hand_unshown_set.Contains(i))
                         {
@@ -709,7 +709,7 @@ namespace MeldeRia
             // start_index marks the first new slot, so the texture chain resumes there instead of
             // reloading existing slots.
             int start_index = my_deck_card_type_sum;
-            bool do_upate = false;
+            bool do_update = false;
             foreach (BattleCardBase card in battle_player.DeckCardList)
             {
                 string card_name = Wizard.CardMaster.GetInstance().GetCardParameterFromId(card.CardId).CardName;
@@ -726,7 +726,7 @@ namespace MeldeRia
                 }
                 if (!is_contained)
                 {
-                    do_upate = true;
+                    do_update = true;
                     if (my_deck_card_type_sum < MAX_DECK_SUM)
                     {
                         my_deck_card_type_arr[my_deck_card_type_sum] = (card.CardId % 2 == 1) ? card.CardId - 1 : card.CardId;
@@ -739,7 +739,7 @@ namespace MeldeRia
                     my_deck_card_type_sum++;
                 }
             }
-            if (do_upate)
+            if (do_update)
             {
                 // The cursor is set to the first new slot, and LoadNextTexture carries the chain
                 // on from there to my_deck_card_type_sum.
@@ -768,7 +768,7 @@ namespace MeldeRia
             }
             enemy_deck_unshown_set.Clear();
             int start_index = enemy_deck_card_type_sum;
-            bool do_upate = false;
+            bool do_update = false;
             foreach (BattleCardBase card in battle_enemy.DeckCardList)
             {
                 string card_name = Wizard.CardMaster.GetInstance().GetCardParameterFromId(card.CardId).CardName;
@@ -783,7 +783,7 @@ namespace MeldeRia
                 }
                 if (!is_contained)
                 {
-                    do_upate = true;
+                    do_update = true;
                     if (enemy_deck_card_type_sum < MAX_DECK_SUM)
                     {
                         enemy_deck_card_type_arr[enemy_deck_card_type_sum] = (card.CardId % 2 == 1) ? card.CardId - 1 : card.CardId;
@@ -793,7 +793,7 @@ namespace MeldeRia
                     enemy_deck_card_type_sum++;
                 }
             }
-            if (do_upate)
+            if (do_update)
             {
                 enemy_deck_tx_load_sum = start_index;
                 if (enemy_deck_tx_load_sum < MAX_DECK_SUM)
