@@ -63,10 +63,10 @@ namespace MeldeRia
             // and hand slots the right one.
             for (int i = 0; i < MAX_DECK_SUM; i++)
             {
-                my_deck_textures[i] = CreateSlot(frame_sp, new Vector3((float)(-68f + i % 2 * 135), (float)(170f - 23 * (i / 2)), 0f));
-                enemy_deck_textures[i] = CreateSlot(frame_sp, new Vector3((float)(-68f + i % 2 * 135), (float)(170f - 23 * (i / 2)), 0f));
-                enemy_play_textures[i] = CreateSlot(frame_sp, new Vector3(-68f, (float)(170f - 23 * i), 0f));
-                enemy_hand_textures[i] = CreateSlot(frame_sp, new Vector3(67f, (float)(170f - 23 * i), 0f));
+                my_deck_textures[i] = CreateSlot(frame_sp, new Vector3(-68f + i % 2 * 135, 170f - 23 * (i / 2), 0f));
+                enemy_deck_textures[i] = CreateSlot(frame_sp, new Vector3(-68f + i % 2 * 135, 170f - 23 * (i / 2), 0f));
+                enemy_play_textures[i] = CreateSlot(frame_sp, new Vector3(-68f, 170f - 23 * i, 0f));
+                enemy_hand_textures[i] = CreateSlot(frame_sp, new Vector3(67f, 170f - 23 * i, 0f));
             }
 
             card_words_label = NGUITools.AddChild<UILabel>(root_widget.gameObject);

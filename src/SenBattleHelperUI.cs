@@ -353,7 +353,7 @@ namespace MeldeRia
                     // Two-column grid: even slots sit at x = -68 and odd slots at x = 67, with
                     // rows 23 units apart starting from y = 170. For example, slot 5 lands at (67,
                     // 124).
-                    my_deck_textures[i].transform.localPosition = new Vector3((float)(-68f + i % 2 * 135), (float)(170f - 23 * (i / 2)), 0f);
+                    my_deck_textures[i].transform.localPosition = new Vector3(-68f + i % 2 * 135, 170f - 23 * (i / 2), 0f);
                 }
                 if (enemy_play_textures[i] != null)
                 {
@@ -413,7 +413,7 @@ namespace MeldeRia
                 if (enemy_deck_textures[i] != null)
                 {
                     enemy_deck_textures[i].mainTexture = null;
-                    enemy_deck_textures[i].transform.localPosition = new Vector3((float)(-68f + i % 2 * 135), (float)(170f - 23 * (i / 2)), 0f);
+                    enemy_deck_textures[i].transform.localPosition = new Vector3(-68f + i % 2 * 135, 170f - 23 * (i / 2), 0f);
                 }
                 if (enemy_play_textures[i] != null)
                 {
@@ -502,7 +502,7 @@ namespace MeldeRia
                         // The percentage is truncated. For example, 2 copies in a 30-card deck
                         // give 6.66, shown as 6. An empty deck leaves the value at 0 and avoids
                         // dividing by zero.
-                        percent = (int)(((float)own_sum / (float)total_sum) * 100);
+                        percent = (int)(((float)own_sum / total_sum) * 100);
                     }
                     string[] percent_colors = { "[f08080]", "[ffffff]", "[fff68f]", "[87cefa]", "[00ff00]", "[ffff00]" };
                     // Each 5 points moves one colour along, and 30 or more uses the last colour.
@@ -541,7 +541,7 @@ namespace MeldeRia
                 {
                     // The running count, not the slot index, picks the grid cell, so the cheapest
                     // card takes the top-left cell.
-                    my_deck_textures[kvp.Key].transform.localPosition = new Vector3((float)(-68f + (count % 2) * 135), (float)(170f - 23 * (count / 2)), 0f);
+                    my_deck_textures[kvp.Key].transform.localPosition = new Vector3(-68f + (count % 2) * 135, 170f - 23 * (count / 2), 0f);
                     count = count + 1;
                 }
             }
@@ -591,7 +591,7 @@ namespace MeldeRia
                     int percent = 0;
                     if (total_sum > 0)
                     {
-                        percent = (int)(((float)own_sum / (float)total_sum) * 100);
+                        percent = (int)(((float)own_sum / total_sum) * 100);
                     }
                     string[] percent_colors = { "[f08080]", "[ffffff]", "[fff68f]", "[87cefa]", "[00ff00]", "[ffff00]" };
                     int use_percent_color_index = (percent / 5);
@@ -621,7 +621,7 @@ namespace MeldeRia
             {
                 if (kvp.Key < MAX_DECK_SUM)
                 {
-                    enemy_deck_textures[kvp.Key].transform.localPosition = new Vector3((float)(-68f + (count % 2) * 135), (float)(170f - 23 * (count / 2)), 0f);
+                    enemy_deck_textures[kvp.Key].transform.localPosition = new Vector3(-68f + (count % 2) * 135, 170f - 23 * (count / 2), 0f);
                     count = count + 1;
                 }
             }

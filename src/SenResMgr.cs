@@ -487,7 +487,7 @@ namespace MeldeRia
 			int ret = skin_id;
 			for (int i=1; i<9; i++)
 			{
-				int[] kv = (int[])skin_dic[i];
+				int[] kv = skin_dic[i];
 				bool flag = false;
 				foreach(int v in kv)
 				{

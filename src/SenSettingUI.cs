@@ -279,7 +279,7 @@ namespace MeldeRia
 			
 			// 18% of 750 is 135; the class name starts 100 units left of the first data column,
 			// and the second column starts 185 units right of it.
-			int split_w = (int)((float)frame_w*0.18f);
+			int split_w = (int)(frame_w*0.18f);
 
 			//tab title
 			//================
@@ -382,8 +382,8 @@ namespace MeldeRia
 			SenResMgr rm = SenResMgr.GetInstance();
 			int frame_w = 750;
 			int frame_h = 450;
-			int split_w = (int)((float)frame_w*0.18f);
-			int split_h = (int)((float)frame_h*(1f/12f));
+			int split_w = (int)(frame_w*0.18f);
+			int split_h = (int)(frame_h*(1f/12f));
 
 			UIWidget tab_widget = setting_tab3.GetComponent<UIWidget>();
 
@@ -482,7 +482,7 @@ namespace MeldeRia
 						}
 						// The body is a JSON array of RoomDetail; it replaces the list rather than
 						// merging into it, and the page is then redrawn from it.
-						List<RoomDetail> details =(List<RoomDetail>)JsonMapper.ToObject<List<RoomDetail>>(response.DataAsText);
+						List<RoomDetail> details = JsonMapper.ToObject<List<RoomDetail>>(response.DataAsText);
 						GetInstance().all_room_details.Clear();
 						GetInstance().all_room_details.AddRange(details);
 
@@ -500,8 +500,8 @@ namespace MeldeRia
 			SenResMgr rm = SenResMgr.GetInstance();
 			int frame_w = 750;
 			int frame_h = 450;
-			int split_w = (int)((float)frame_w*0.32f);
-			int split_h = (int)((float)frame_h*(1f/12f));
+			int split_w = (int)(frame_w*0.32f);
+			int split_h = (int)(frame_h*(1f/12f));
 			
 			UIWidget tab_widget = setting_tab4.GetComponent<UIWidget>();
 
@@ -703,7 +703,7 @@ namespace MeldeRia
 			int frame_h = frame_sp.height;
 			// Tab buttons are 135 wide and 37 high; button i sits at x = -301 + 150*i, so the five
 			// buttons span the frame.
-			int split_w = (int)((float)frame_w*0.18f);
+			int split_w = (int)(frame_w*0.18f);
 			int split_h = frame_h/12;
 
 			for(int i=0; i<5; i++){
