@@ -35,10 +35,9 @@ namespace MeldeRia
 		/// </summary>
 		private bool b_show_setting_frame = false;
 		/// <summary>
-		/// Despite its name, this holds the widget made by SetupSettingTab2 (the replay list), and
-		/// UpdateLocalReplays draws into it.
+		/// Replay-list tab root, made by SetupSettingTab2; UpdateLocalReplays draws into it.
 		/// </summary>
-		private GameObject setting_tab3;
+		private GameObject setting_tab2;
 		/// <summary>
 		/// Room-list tab root; UpdateRooms clears and refills it, and the room-polling coroutines
 		/// run on its UIWidget.
@@ -191,14 +190,14 @@ namespace MeldeRia
 		}
 
 		/// <summary>
-		/// Builds the replay tab. The widget must be stored in setting_tab3 before
+		/// Builds the replay tab. The widget must be stored in setting_tab2 before
 		/// UpdateLocalReplays runs, because that method reads the field and takes no parameter.
 		/// </summary>
 		private GameObject SetupSettingTab2(UISprite frame_sp)
 		{
 			UIWidget tab_widget = NGUITools.AddChild<UIWidget>(frame_sp.gameObject);
 			tab_widget.depth = frame_sp.depth+1;
-			setting_tab3 = tab_widget.gameObject;
+			setting_tab2 = tab_widget.gameObject;
 
 			UpdateLocalReplays();
 
@@ -307,11 +306,11 @@ namespace MeldeRia
 				int all_win_sum = data_statistic_index==0?sm.GetPlayerClassFirstData(i+1, 3) : sm.GetOpponentClassFirstData(i+1, 3);
 				int non_win_1_sum =  all_win_sum- win_1_sum;
 				// Each rate is a truncated percentage, and a zero divisor leaves it at 0. Example:
-				// fields 30, 50, 18, 27 give win_1_rate 60 (30/50), win_2_rate 60 (18/30),
+				// fields 30, 50, 18, 27 give first_rate 60 (30/50), win_2_rate 60 (18/30),
 				// non_win_2_rate 45 (9/20) and win_3_rate 54 (27/50); a ratio of 2/3 shows as 66.
-				int win_1_rate = 0;
+				int first_rate = 0;
 				if(all_sum>0){
-					win_1_rate = (int)((float)play_sum/all_sum*100f);
+					first_rate = (int)((float)play_sum/all_sum*100f);
 				}
 				int win_2_rate = 0;
 				if(play_sum>0){
@@ -330,7 +329,7 @@ namespace MeldeRia
 				// The format strings come from the resource file, so their placeholders may refer
 				// to at most these arguments: three for the first column and nine for the second,
 				// or string.Format throws.
-				string txt_1 = string.Format(rm.GetJsonString("data_statistic_1"), win_1_rate, play_sum, all_sum);
+				string txt_1 = string.Format(rm.GetJsonString("data_statistic_1"), first_rate, play_sum, all_sum);
 				string txt_2 = string.Format(rm.GetJsonString("data_statistic_2"), win_2_rate,  win_1_sum, play_sum, non_win_2_rate, non_win_1_sum, non_play_sum, win_3_rate, all_win_sum, all_sum);
 
 
@@ -346,26 +345,26 @@ namespace MeldeRia
 				class_label.depth = frame_sp.depth + 1;
 
 				//col1
-				UILabel frame_1_sum_btn = NGUITools.AddChild<UILabel>(tab_widget.gameObject);
-				frame_1_sum_btn.pivot = UIWidget.Pivot.Left;
-				frame_1_sum_btn.color = Color.white;
-				frame_1_sum_btn.width = 500;
-				frame_1_sum_btn.text = txt_1;
-				frame_1_sum_btn.overflowMethod = UILabel.Overflow.ResizeFreely;
-				frame_1_sum_btn.fontSize = 20;
-				frame_1_sum_btn.transform.localPosition = new Vector3(frame_w/2*-1+split_w, frame_h/2-135-32*i, 0);
-				frame_1_sum_btn.depth = frame_sp.depth + 1;
+				UILabel col_1_label = NGUITools.AddChild<UILabel>(tab_widget.gameObject);
+				col_1_label.pivot = UIWidget.Pivot.Left;
+				col_1_label.color = Color.white;
+				col_1_label.width = 500;
+				col_1_label.text = txt_1;
+				col_1_label.overflowMethod = UILabel.Overflow.ResizeFreely;
+				col_1_label.fontSize = 20;
+				col_1_label.transform.localPosition = new Vector3(frame_w/2*-1+split_w, frame_h/2-135-32*i, 0);
+				col_1_label.depth = frame_sp.depth + 1;
 
 				//col2
-				UILabel frame_2_sum_btn = NGUITools.AddChild<UILabel>(tab_widget.gameObject);
-				frame_2_sum_btn.pivot = UIWidget.Pivot.Left;
-				frame_2_sum_btn.color = Color.white;
-				frame_2_sum_btn.width = 500;
-				frame_2_sum_btn.text = txt_2;
-				frame_2_sum_btn.overflowMethod = UILabel.Overflow.ResizeFreely;
-				frame_2_sum_btn.fontSize = 20;
-				frame_2_sum_btn.transform.localPosition = new Vector3(frame_w/2*-1+185+split_w, frame_h/2-135-32*i, 0);
-				frame_2_sum_btn.depth = frame_sp.depth + 1;
+				UILabel col_2_label = NGUITools.AddChild<UILabel>(tab_widget.gameObject);
+				col_2_label.pivot = UIWidget.Pivot.Left;
+				col_2_label.color = Color.white;
+				col_2_label.width = 500;
+				col_2_label.text = txt_2;
+				col_2_label.overflowMethod = UILabel.Overflow.ResizeFreely;
+				col_2_label.fontSize = 20;
+				col_2_label.transform.localPosition = new Vector3(frame_w/2*-1+185+split_w, frame_h/2-135-32*i, 0);
+				col_2_label.depth = frame_sp.depth + 1;
 			}
 
 
@@ -385,7 +384,7 @@ namespace MeldeRia
 			int split_w = (int)(frame_w*0.18f);
 			int split_h = (int)(frame_h*(1f/12f));
 
-			UIWidget tab_widget = setting_tab3.GetComponent<UIWidget>();
+			UIWidget tab_widget = setting_tab2.GetComponent<UIWidget>();
 
 			// Application.dataPath with its last segment removed is the folder that holds the data
 			// folder, so replays are listed from a "replays" folder beside it.
@@ -678,7 +677,7 @@ namespace MeldeRia
 			//tabs
 			//================
 			GameObject[] tab_objs = new GameObject[5];
-			// The tab setups fill setting_tab3 and setting_tab4, which the later refresh calls
+			// The tab setups fill setting_tab2 and setting_tab4, which the later refresh calls
 			// read.
 			tab_objs[0] = GetInstance().SetupSettingTab1(frame_sp);
 			tab_objs[1] = GetInstance().SetupSettingTab2(frame_sp);
@@ -760,13 +759,13 @@ namespace MeldeRia
 
 			// Adds the round logo button that opens and closes the panel; the panel itself is
 			// built on the first click.
-			GameObject rule_btn = SenUIUtil.GetInstance().CreateButton(root_widget, 274, -13, 90, 90, 
+			GameObject menu_btn = SenUIUtil.GetInstance().CreateButton(root_widget, 274, -13, 90, 90, 
 				"ui/logo/logo_circle",
 				null, 
 				4, 0);
 
-			UIButton menu_btn_btn = rule_btn.GetComponent<UIButton>();
-			UISprite btn_sprite = rule_btn.GetComponent<UISprite>();
+			UIButton menu_btn_btn = menu_btn.GetComponent<UIButton>();
+			UISprite btn_sprite = menu_btn.GetComponent<UISprite>();
 
 			// State on the singleton persists between calls, so a panel left open is hidden and
 			// the flag reset before the new button is wired.
