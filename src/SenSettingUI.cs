@@ -378,11 +378,9 @@ namespace MeldeRia
 		{
 			// Adds one button per .rep file in the replays folder, five buttons per row; clicking
 			// a button loads that file as the current replay.
-			SenResMgr rm = SenResMgr.GetInstance();
 			int frame_w = 750;
 			int frame_h = 450;
 			int split_w = (int)(frame_w*0.18f);
-			int split_h = (int)(frame_h*(1f/12f));
 
 			UIWidget tab_widget = setting_tab2.GetComponent<UIWidget>();
 
@@ -500,7 +498,6 @@ namespace MeldeRia
 			int frame_w = 750;
 			int frame_h = 450;
 			int split_w = (int)(frame_w*0.32f);
-			int split_h = (int)(frame_h*(1f/12f));
 			
 			UIWidget tab_widget = setting_tab4.GetComponent<UIWidget>();
 
@@ -607,8 +604,6 @@ namespace MeldeRia
 		/// </summary>
 		private GameObject SetupSettingTab4(UISprite frame_sp)
 		{
-			SenResMgr rm = SenResMgr.GetInstance();
-
 			UIWidget tab_widget = NGUITools.AddChild<UIWidget>(frame_sp.gameObject);
 			tab_widget.depth = frame_sp.depth+1;
 			// Must be set before UpdateRooms, which reads setting_tab4.
@@ -765,7 +760,6 @@ namespace MeldeRia
 				4, 0);
 
 			UIButton menu_btn_btn = menu_btn.GetComponent<UIButton>();
-			UISprite btn_sprite = menu_btn.GetComponent<UISprite>();
 
 			// State on the singleton persists between calls, so a panel left open is hidden and
 			// the flag reset before the new button is wired.
