@@ -564,11 +564,11 @@ namespace MeldeRia
 			{
 				int id = int.Parse(s);
 				Wizard.CardMaster.CardParameter p = Wizard.CardMaster.GetInstance().GetCardParameterFromId(id);
-				int cid = int.Parse(p.CardSetId);
+				int set_id = int.Parse(p.CardSetId);
 				if(p.Clan == classId || p.Clan == CardBasePrm.ClanType.UNKNOWN)
 				{
 					// Keeps set id 10000 and any set id above 10004; 10001 to 10004 are skipped.
-					if(cid == 10000 || cid > 10004)
+					if(set_id == 10000 || set_id > 10004)
 						list.Add(p.CardId);
 				}
 			}
