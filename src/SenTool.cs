@@ -700,7 +700,7 @@ namespace MeldeRia
 
             // The dropdown is placed one size unit right of the title for each character of the
             // title.
-            float x2 = x + title.Length * size * 1;
+            float x2 = x + title.Length * size;
 
 
             SenCfg cfg = SenCfgMgr.GetInstance().getCfg();
