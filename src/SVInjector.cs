@@ -466,7 +466,7 @@ namespace MeldeRia
 			return UnityEngine.Resources.Load<Font>((new string[]{ "Fonts/Chs/W7", "Fonts/Jpn/A-OTF-KaiminTuStd-Bold"})[GetInstance().cfg_mgr.getCfg().fontIndex]);
 		}
 
-		public static int BattleMgrBase_CreateBackgroundId(int filed_id)
+		public static int BattleMgrBase_CreateBackgroundId(int field_id)
 		{
 			// Range(int, int) excludes its upper bound, so the result is 1 to 11. Values 1 to 10
 			// are returned as they are.
